@@ -117,9 +117,10 @@ namespace BeautifulPixels
                         if (PixelMaster.PixelGrid[CursorX, i] == BLANK)
                         {
                             PixelMaster.PixelGrid[CursorX, i] = Turn;
-                            // Turn flips right after placing, so CheckForWin scans for the player
-                            // who moves next, not the one who just played.
-                            Turn = (Turn == RED) ? BLUE : RED;
+                            // The turn passes only when this piece doesn't win, so CheckForWin
+                            // below scans for the player who has just played.
+                            if (CheckForWin() == 0)
+                                Turn = (Turn == RED) ? BLUE : RED;
                             break;
                         }
                     }

@@ -220,15 +220,13 @@ namespace BeautifulPixels
 		{
 			if (GameState == EGameState.Uninitialized)
 			{
-				// TimeSpan.Seconds is only the 0..59 seconds part, not total seconds. Across a
-				// minute boundary the difference below can go negative or wrap.
-				RoundStartTime = Time.TotalGameTime.Seconds;
+				RoundStartTime = (float)Time.TotalGameTime.TotalSeconds;
 				GameState = EGameState.SelectGobblet;
 			}
 
 			// Before the first round starts, Initialize sets GameState to GameOver and
 			// RoundStartTime is 0.
-			float TimeSinceLoss = Time.TotalGameTime.Seconds - RoundStartTime;
+			float TimeSinceLoss = (float)Time.TotalGameTime.TotalSeconds - RoundStartTime;
 
 			bool Left, Right, Up, Down, Action;
 			CheckKeyPresses(out Left, out Right, out Up, out Down, out Action);

@@ -33,7 +33,7 @@ internal class PuzzleGame : GameLogicAPI
 		
 		public void GetSizeRequirements(out int X, out int Y, out int PaletteSize)
 		{
-			X = Width; Y = Height; PaletteSize = paletteCount;
+			X = ViewportWidth; Y = ViewportHeight; PaletteSize = paletteCount;
 		}
 		
 		/// <summary>
