@@ -1,20 +1,26 @@
+using System.Linq;
 using Xunit;
 
 namespace BeautifulPixels.Tests
 {
     public class ConnectFourTests
     {
+        const string Red = "255,0,0,255";
+
         [Fact]
-        public void TheMoveThatConnectsFourFillsTheGridWithTheWinner()
+        public void FourInAColumnFillsTheGridWithTheWinnerThenTheMenuComesBack()
         {
-            Drive game = new Drive(new ConnectFourLogic());
-            game.Presses("Space", "Right", "Space", "Left", "Space", "Right", "Space", "Left", "Space", "Right", "Space", "Left");
+            string win = Script.Pick(0, 0) + Script.Presses("Space", 1)
+                + Script.Presses("Right", 1) + Script.Presses("Space", 1) + Script.Presses("Left", 1) + Script.Presses("Space", 1)
+                + Script.Presses("Right", 1) + Script.Presses("Space", 1) + Script.Presses("Left", 1) + Script.Presses("Space", 1)
+                + Script.Presses("Right", 1) + Script.Presses("Space", 1) + Script.Presses("Left", 1) + Script.Hold("Space");
 
-            game.Frames("Space");
+            string[] cells = Script.Cells(Script.Run(win));
+            Assert.Equal(7 * 6, cells.Length);
+            Assert.All(cells, cell => Assert.Equal(Red, cell));
 
-            for (int x = 0; x < 7; x++)
-                for (int y = 0; y < 6; y++)
-                    Assert.Equal(1, game[x, y]);
+            Assert.Empty(Script.Lines(Script.Run(win + Script.Hold("", 85)), "DrawString"));
+            Assert.NotEmpty(Script.Lines(Script.Run(win + Script.Hold("", 95)), "DrawString"));
         }
     }
 }

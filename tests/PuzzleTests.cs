@@ -4,6 +4,27 @@ namespace BeautifulPixels.Tests
 {
     public class PuzzleTests
     {
+        const string Sky = "40,80,200,255", Cloud = "240,240,240,255", Wood = "120,80,40,255";
+
+        [Fact]
+        public void TheArrowsScrollThePictureAndYShowsTheNextUntilTheLast()
+        {
+            // The pictures' top rows are stripes two cells wide: sky, cloud, grass, wood, red.
+            string picture1 = Script.Pick(4, 0);
+            Assert.Equal(Sky, Script.Cells(Script.Run(picture1 + Script.Hold("")))[0]);
+
+            string scrolled = picture1 + Script.Presses("Right", 3);
+            string[] cells = Script.Cells(Script.Run(scrolled));
+            Assert.Equal(21 * 21, cells.Length);
+            Assert.Equal(Cloud, cells[0]);
+            Assert.Equal(Sky, cells[10 + 15 * 21]);
+
+            string picture2 = scrolled + Script.Presses("Y", 1);
+            Assert.Equal(Wood, Script.Cells(Script.Run(picture2))[10 + 15 * 21]);
+
+            Assert.NotEmpty(Script.Lines(Script.Run(picture2 + Script.Hold("Y")), "DrawString"));
+        }
+
         [Fact]
         public void ViewPortSizeSizesTheGrid()
         {

@@ -84,5 +84,14 @@ namespace BeautifulPixels.Tests
         {
             return frame.Where(line => line.StartsWith(start)).ToArray();
         }
+
+        /// <summary>
+        /// The colours of the cells that Blur Blocks drew, row by row: cell (x, y) of a grid w
+        /// wide is [x + y * w].
+        /// </summary>
+        public static string[] Cells(string[] frame)
+        {
+            return Lines(frame, @"Draw Visualizer\Textures\White ").Select(line => line.Split("color=")[1].Split(' ')[0]).ToArray();
+        }
     }
 }

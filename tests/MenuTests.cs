@@ -1,0 +1,29 @@
+using Xunit;
+
+namespace BeautifulPixels.Tests
+{
+    public class MenuTests
+    {
+        [Fact]
+        public void DownAndAPickAGameBGoesBackToItAndATwiceLoadsThePair()
+        {
+            string visualizers = Script.Hold("", Script.MenuOpens) + Script.Presses("Down", 1) + Script.Hold("A")
+                + Script.Hold("", Script.StepFades) + Script.Presses("Down", 1);
+            string[] frame = Script.Run(visualizers);
+            Assert.Contains("DrawString \"Game: Gobblets\" pos=220,220 color=255,255,255,255", frame);
+            Assert.Contains("DrawString \"Vizualizer: Hue Map\" pos=220,232 color=255,255,255,255", frame);
+            Assert.Contains("DrawString \"Hue Map\" pos=220,272 color=255,255,255,255", frame);
+            Assert.Contains("DrawString \"Color Spill\" pos=220,284 color=128,128,128,255", frame);
+
+            string games = visualizers + Script.Hold("B") + Script.Hold("", Script.StepFades);
+            frame = Script.Run(games);
+            Assert.Contains("DrawString \"Game: Gobblets\" pos=220,220 color=255,255,255,255", frame);
+            Assert.Contains("DrawString \"Gobblets\" pos=220,272 color=255,255,255,255", frame);
+            Assert.Contains("DrawString \"Power Grid\" pos=220,284 color=128,128,128,255", frame);
+
+            frame = Script.Run(games + Script.Hold("A") + Script.Hold("", Script.StepFades) + Script.Hold("A") + Script.Hold("", Script.MenuCloses));
+            Assert.Empty(Script.Lines(frame, "DrawString"));
+            Assert.Equal(6 * 6, Script.Cells(frame).Length);
+        }
+    }
+}
