@@ -22,5 +22,21 @@ namespace BeautifulPixels.Tests
             Assert.Empty(Script.Lines(Script.Run(win + Script.Hold("", 85)), "DrawString"));
             Assert.NotEmpty(Script.Lines(Script.Run(win + Script.Hold("", 95)), "DrawString"));
         }
+
+        [Fact]
+        public void AFullColumnTakesNoPieceAndADiagonalFourWins()
+        {
+            Drive full = new Drive(new ConnectFourLogic());
+            full.Presses(Drive.Times("Space", 7)).Presses("Right", "Space");
+            // Red and blue alternate up column 0; the seventh drop is refused and red still moves.
+            Assert.Equal(new[] { 2, 1, 2, 1, 2, 1 }, Enumerable.Range(0, 6).Select(y => full[0, y]));
+            Assert.Equal(1, full[1, 5]);
+
+            // Red builds (0,5) (1,4) (2,3) (3,2) over blue's pieces.
+            Drive diagonal = new Drive(new ConnectFourLogic());
+            diagonal.Presses("Space", "Right", "Space", "Space", "Right", "Space", "Right", "Space", "Left", "Space", "Space",
+                "Right", "Space", "Right", "Right", "Right", "Space", "Left", "Left", "Left", "Space", "Space");
+            Assert.All(Enumerable.Range(0, 7 * 6), cell => Assert.Equal(1, diagonal[cell % 7, cell / 7]));
+        }
     }
 }

@@ -25,5 +25,18 @@ namespace BeautifulPixels.Tests
             Assert.Empty(Script.Lines(frame, "DrawString"));
             Assert.Equal(6 * 6, Script.Cells(frame).Length);
         }
+
+        [Fact]
+        public void TheListShowsTheGamesWhileTheMenuFadesInAndOneGameSkipsTheGameStep()
+        {
+            string[] fading = Script.Run(Script.Hold("", 5));
+            Assert.Single(Script.Lines(fading, "DrawString \"Connect Four\" pos=220,260 "));
+            Assert.Empty(Script.Lines(fading, "DrawString \"Blur Blocks\""));
+
+            string[] frame = Script.Run(Script.Hold("", Script.MenuOpens), Script.OneGame);
+            Assert.Contains("DrawString \"Vizualizer: Spill\" pos=220,232 color=255,255,255,255", frame);
+            Assert.Contains("DrawString \"Spill\" pos=220,260 color=255,255,255,255", frame);
+            Assert.Contains("DrawString \"Blocks\" pos=220,272 color=128,128,128,255", frame);
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace BeautifulPixels.Tests
@@ -21,7 +22,7 @@ namespace BeautifulPixels.Tests
             Assert.Equal(Collected, cells[1 * 40]);
             Assert.Equal(Collected, cells[2 * 40]);
 
-            string level2 = coin + Script.Hold("A " + Walk) + Script.Hold(Walk, 100);
+            string level2 = coin + Script.Hold("A " + Walk) + Script.Hold(Walk, 80);
             cells = Script.Cells(Script.Run(level2));
             Assert.Equal(Collected, cells[0]);
             Assert.Equal(Collected, cells[1 * 40]);
@@ -29,6 +30,90 @@ namespace BeautifulPixels.Tests
             Assert.False(IsCoin(cells[2 * 40]));
 
             Assert.NotEmpty(Script.Lines(Script.Run(level2 + Script.Hold("Pad.Start")), "DrawString"));
+        }
+
+        // Cell kinds, as the levels' colours become them.
+        const string Kinds = ".#SE~RI$c@L";
+        const int Wall = 1, Water = 4, Coin = 7, CollectedCoin = 8, Player = 9;
+
+        /// <summary>
+        /// Level1 then Level2; the 40x40 window is centred on the player, so on the first frame,
+        /// before anything moves, level cell (x, y) is grid cell (x + 7, y + 16).
+        /// </summary>
+        static Drive Levels()
+        {
+            return new Drive(new PlatformerLogic(), 1.0, "Level", "Level1", "Level", "Level2");
+        }
+
+        static string Row(Drive game, int y)
+        {
+            return string.Concat(Enumerable.Range(0, 40).Select(x => Kinds[game[x, y]]));
+        }
+
+        /// <summary>
+        /// Whether the hatch stands over the player (grid column 20), as it does when a level
+        /// starts.
+        /// </summary>
+        static bool AtTheStart(Drive game)
+        {
+            return Enumerable.Range(0, 20).Any(y => game[20, y] == 2);
+        }
+
+        [Fact]
+        public void TheLevelsColoursBecomeTheirKindsOfCell()
+        {
+            Drive game = Levels().Frames("");
+
+            Assert.Equal("########..~~.......SSS..................", Row(game, 19));
+            Assert.Equal("########.####.......@...................", Row(game, 20));
+            Assert.Equal("########..L....#........$.$.$...........", Row(game, 27));
+            Assert.Equal("###############################RRRIIIEEE", Row(game, 28));
+        }
+
+        [Fact]
+        public void ACoinTakenLeavesNoMark()
+        {
+            Drive game = Levels().Frames("");
+            Assert.Equal(3, Enumerable.Range(0, 40 * 40).Count(cell => cell % 40 > 0 && game[cell % 40, cell / 40] == Coin));
+
+            game.Frames(Walk, 30);
+
+            Assert.Equal(new[] { Coin, CollectedCoin, CollectedCoin }, new[] { game[0, 0], game[0, 1], game[0, 2] });
+            Assert.Equal(2, Enumerable.Range(0, 40 * 40).Count(cell => cell % 40 > 0 && game[cell % 40, cell / 40] == Coin));
+        }
+
+        [Fact]
+        public void APlodderOrLavaKillsAndTheLevelRestartsAfterTheFade()
+        {
+            // Bleeding: the player pulses from red to yellow.
+            Drive plodder = Levels().Frames("Pad.Stick=-1,0", 60);
+            Assert.Equal(0f, plodder.Pixels.Palette[Player].Z);
+            Assert.True(plodder.Pixels.Palette[Player].Y < plodder.Pixels.Palette[Player].X);
+
+            // Charred: from dim grey to dark gold, and the level fades out.
+            Drive lava = Levels().Frames(Walk, 70);
+            Assert.True(lava.Pixels.Palette[Player].X < 0.75f);
+            Assert.True(lava.Pixels.Palette[Wall].X < 0.5f);
+            lava.Frames("", 90);
+            Assert.False(AtTheStart(lava));
+
+            lava.Frames("", 60);
+
+            Assert.True(AtTheStart(lava));
+            Assert.Equal(128 / 255f, lava.Pixels.Palette[Wall].X);
+        }
+
+        [Fact]
+        public void TheEndPadOfTheLastLevelLeadsBackToTheFirst()
+        {
+            // Level2 has two coins in the status bar, Level1 three, and only Level1 has water.
+            Drive game = Levels().Frames(Walk, 40).Frames("A " + Walk).Frames(Walk, 100).Frames("A " + Walk).Frames(Walk, 29);
+            Assert.False(game[0, 2] == Coin || game[0, 2] == CollectedCoin);
+
+            game.Frames(Walk, 60);
+
+            Assert.True(game[0, 2] == Coin || game[0, 2] == CollectedCoin);
+            Assert.Contains(Enumerable.Range(0, 40 * 40), cell => game[cell % 40, cell / 40] == Water);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace BeautifulPixels.Tests
@@ -36,6 +37,21 @@ namespace BeautifulPixels.Tests
 
             Assert.Equal(15, x);
             Assert.Equal(15, y);
+        }
+
+        [Fact]
+        public void TheScrollStopsOneBlankLineBeyondEachEdge()
+        {
+            // Picture1 is 32x32 in the 21x21 viewport; its colours are indices 1 (sky) to 5.
+            Drive game = new Drive(new PuzzleGame(), 0, "Level", "Picture1", "ViewPortSize", "21");
+
+            game.Frames("Right", 20).Frames("Down", 20);
+            Assert.All(Enumerable.Range(0, 21), i => Assert.Equal(0, game[20, i] + game[i, 20]));
+            Assert.Equal(3, game[19, 19]);
+
+            game.Frames("Left", 40).Frames("Up", 40);
+            Assert.All(Enumerable.Range(0, 21), i => Assert.Equal(0, game[0, i] + game[i, 0]));
+            Assert.Equal(1, game[1, 1]);
         }
     }
 }

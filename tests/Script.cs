@@ -21,6 +21,16 @@ namespace BeautifulPixels.Tests
         /// </summary>
         public const int MenuOpens = 40, StepFades = 40, MenuCloses = 20;
 
+        /// <summary>
+        /// One game, so the menu skips the game step; a Param before any entry, and Params for a
+        /// visualizer before the game's and after them.
+        /// </summary>
+        public const string OneGame = "<Games><Param name=\"Level\" value=\"Picture2\"/>"
+            + "<DefaultGame class=\"DebugLogic\"/><DefaultVisualizer class=\"DebugVisualizer\"/>"
+            + "<Visualizer name=\"Spill\" class=\"ColorSpill\"><Param name=\"Amplitude\" value=\"0\"/></Visualizer>"
+            + "<Game name=\"Puzzle\" class=\"PuzzleGame\"><Param name=\"Level\" value=\"Picture1\"/><Param name=\"ViewPortSize\" value=\"9\"/></Game>"
+            + "<Visualizer name=\"Blocks\" class=\"FullScreenEffectVisualizer\"/></Games>";
+
         public static string Hold(string tokens, int frames = 1)
         {
             return string.Concat(Enumerable.Repeat(tokens + "\n", frames));

@@ -38,5 +38,19 @@ namespace BeautifulPixels.Tests
             Assert.Single(Script.Lines(back, "DrawString \"Game: One\""));
             Assert.Equal(16 * 12, Script.Lines(back, DebugCell).Length);
         }
+
+        [Fact]
+        public void ParamsGoToTheEntryTheyFollowAndOneBeforeAnyEntryIsIgnored()
+        {
+            string[] frame = Script.Run(Script.Hold("", Script.MenuOpens) + Script.Hold("A") + Script.Hold("", Script.MenuCloses), Script.OneGame);
+
+            // The puzzle's 9x9 viewport over Picture1 (its cell (5,5) is cloud, Picture2's is sky).
+            string[] cells = Script.Lines(frame, @"Draw Visualizer\Textures\GlowBevelBox ");
+            Assert.Equal(9 * 9, cells.Length);
+            Assert.Contains("color=240,240,240,255", cells[5 + 5 * 9]);
+            // Amplitude 0: Color Spill draws the last frame back with no drift from its origin.
+            string blend = Script.Lines(frame, "Draw (render target) pos=").Single();
+            Assert.Equal(blend.Split("pos=")[1].Split(' ')[0], blend.Split("origin=")[1]);
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace BeautifulPixels.Tests
@@ -52,6 +53,45 @@ namespace BeautifulPixels.Tests
             Assert.StartsWith("Draw (render target) pos=", frame[6]);
             Assert.Contains(" color=245,245,245,245 rotation=", frame[6]);
             Assert.Equal("Draw (back buffer) pos=0,0 color=128,128,128,128", frame[7]);
+        }
+
+        [Fact]
+        public void HueMapPicksTheRowByHueGreysTheSeventhRowAndTheColumnByValueAndSkipsIndexZero()
+        {
+            // Gobblets at the start: red and blue home pieces, light and dark grey markers, the
+            // yellow cursor; the 15 empty cells of the board are index 0.
+            string[] frame = Script.Run(Script.Pick(1, 1) + Script.Hold(""));
+
+            Assert.Equal(36 - 15, frame.Length - 1);
+            Assert.Equal(new[]
+            {
+                "src=0,0,32,32 color=255,0,0,255",
+                "src=0,128,32,32 color=0,0,255,255",
+                "src=0,32,32,32 color=204,204,0,255",
+                "src=32,192,32,32 color=153,153,153,255",
+                "src=64,192,32,32 color=102,102,102,255",
+            }.OrderBy(line => line), frame.Skip(1).Select(line => line.Substring(line.IndexOf("src="))).Distinct().OrderBy(line => line));
+        }
+
+        [Fact]
+        public void BlurBlocksTakesTheLargestWholePitchLeavesAFifthAsGapAndCentresTheGrid()
+        {
+            // Power Grid's 31x25 grid: a pitch of 24 (600 / 25), gaps of 4, blocks of 20 drawn
+            // about their centres, and 30 pixels to spare on each side.
+            string[] cells = Script.Lines(Script.Run(Script.Pick(2, 0) + Script.Hold("")), @"Draw Visualizer\Textures\White ");
+
+            Assert.Equal(31 * 25, cells.Length);
+            Assert.StartsWith(@"Draw Visualizer\Textures\White dest=40,12,20,20 ", cells[0]);
+            Assert.StartsWith(@"Draw Visualizer\Textures\White dest=64,12,20,20 ", cells[1]);
+            Assert.StartsWith(@"Draw Visualizer\Textures\White dest=760,588,20,20 ", cells[cells.Length - 1]);
+        }
+
+        [Fact]
+        public void ColorSpillRefusesNamesAndValuesOfDifferentLengths()
+        {
+            Assert.False(new ColorSpill().Load(new[] { "Blur", "Amplitude" }, new[] { "1" }));
+            Assert.False(new ColorSpill().Load(null, null));
+            Assert.True(new ColorSpill().Load(new[] { "Blur" }, new[] { "1" }));
         }
     }
 }
