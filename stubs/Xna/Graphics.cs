@@ -9,12 +9,12 @@ using System.Text.RegularExpressions;
 namespace Microsoft.Xna.Framework.Graphics
 {
     public enum SurfaceFormat { Color }
-    public enum ResourceUsage { None, ResolveTarget }
-    public enum ResourceManagementMode { Automatic, Manual }
-    public enum SpriteBlendMode { None, AlphaBlend, Additive }
-    public enum SpriteSortMode { Deferred, Immediate, Texture, BackToFront, FrontToBack }
-    public enum SaveStateMode { None, SaveState }
-    public enum SpriteEffects { None, FlipHorizontally, FlipVertically }
+    public enum ResourceUsage { ResolveTarget }
+    public enum ResourceManagementMode { Manual }
+    public enum SpriteBlendMode { None, Additive }
+    public enum SpriteSortMode { Deferred }
+    public enum SaveStateMode { None }
+    public enum SpriteEffects { None }
 
     public struct Viewport
     {
