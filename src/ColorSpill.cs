@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
@@ -27,6 +28,7 @@ namespace BeautifulPixels
         Effect GaussianBlur;
         Texture2D newBackBuffer;
         Texture2D oldBackBuffer;
+        Texture2D blurredBackBuffer;
         RenderTarget2D RenderTarget1;
         RenderTarget2D RenderTarget2;
 
@@ -116,6 +118,8 @@ namespace BeautifulPixels
 
         public void UnloadGraphicsContent(bool unloadAllContent)
         {
+            if (unloadAllContent)
+                Sprites.Dispose();
             newBackBuffer.Dispose();
             oldBackBuffer.Dispose();
             RenderTarget1.Dispose();
@@ -173,9 +177,9 @@ namespace BeautifulPixels
             GaussianBlur.Parameters["SampleOffsets"].SetValue(sampleOffsetsVert);
             DrawFullScreenQuadEffect(RenderTarget1.GetTexture(), RenderTarget2, GaussianBlur);
 
-            // oldBackBuffer now points at the render target's texture, so BlendBuffers draws the
-            // blurred copy and not the raw resolve.
-            oldBackBuffer = RenderTarget2.GetTexture();
+            // BlendBuffers draws the render target's blurred copy and not the raw resolve, while
+            // oldBackBuffer stays the texture that the next frame resolves into.
+            blurredBackBuffer = RenderTarget2.GetTexture();
             graphics.GraphicsDevice.SetRenderTarget(0, null);
         }
 
@@ -186,7 +190,7 @@ namespace BeautifulPixels
             graphics.GraphicsDevice.ResolveBackBuffer(newBackBuffer);
             graphics.GraphicsDevice.Clear(Color.Black);
 
-            //render oldBackBuffer with newBackBuffer on top.  
+            //render blurredBackBuffer with newBackBuffer on top.  
             Sprites.Begin(SpriteBlendMode.Additive);
             //angle in radians should be based on noise 
             float noise = GetNoise((float)gametime.TotalGameTime.TotalSeconds);
@@ -201,7 +205,7 @@ namespace BeautifulPixels
             // The old frame is drawn at 0.96 strength, so trails decay by 4% per frame. The angle
             // runs from -rotationAmount to +rotationAmount as noise goes from 0 to 1, and the
             // origin circles 100 pixels around the centre.
-            Sprites.Draw(oldBackBuffer, blurSpeed * frameOffset + rotationOrigin, null,
+            Sprites.Draw(blurredBackBuffer, blurSpeed * frameOffset + rotationOrigin, null,
                          OldFrameColor, 2 * noise * rotationAmount - rotationAmount, rotationOrigin,
                          1f, SpriteEffects.None, 0);
             Sprites.Draw(newBackBuffer, Vector2.Zero, NewFrameColor);
@@ -247,7 +251,7 @@ namespace BeautifulPixels
             sampleOffsetsVert[0] = new Vector2(0);
 
             float totalWeights = sampleWeights[0];
-            for (int i = 0; i < sampleCount / 2; i++)
+            for (int i = 0; i < (sampleCount - 1) / 2; i++)
             {
                 float weight = ComputeGaussian(i + 1);
 
@@ -314,23 +318,23 @@ namespace BeautifulPixels
                 {                    
                     if (paramNames[i] == "Blur")
                     {
-                        blurAmount = (float)Convert.ToDouble(paramValues[i]);
+                        blurAmount = (float)Convert.ToDouble(paramValues[i], CultureInfo.InvariantCulture);
                     }
                     if (paramNames[i] == "Amplitude")
                     {
-                        blurSpeed = (float)Convert.ToDouble(paramValues[i]);
+                        blurSpeed = (float)Convert.ToDouble(paramValues[i], CultureInfo.InvariantCulture);
                     }
                     if (paramNames[i] == "Wavelength")
                     {
-                        wavelength = (float)Convert.ToDouble(paramValues[i]);
+                        wavelength = (float)Convert.ToDouble(paramValues[i], CultureInfo.InvariantCulture);
                     }
                     if (paramNames[i] == "Rotation")
                     {
-                        rotationAmount = (float)Convert.ToDouble(paramValues[i]);
+                        rotationAmount = (float)Convert.ToDouble(paramValues[i], CultureInfo.InvariantCulture);
                     }
                     if (paramNames[i] == "ColorShift")
                     {
-                        colorShiftAmount = (float)Convert.ToDouble(paramValues[i]);
+                        colorShiftAmount = (float)Convert.ToDouble(paramValues[i], CultureInfo.InvariantCulture);
                     }
                 }
                 return true;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 
@@ -126,12 +127,14 @@ namespace BeautifulPixels
                     }
                 }
                 int win = CheckForWin();
-                if (win != 0)
+                bool full = Enumerable.Range(0, Width).All(x => PixelMaster.PixelGrid[x, 0] != BLANK);
+                if (win != 0 || full)
                 {
                     
                     RoundStartTime = (float)Time.TotalGameTime.TotalSeconds;
-                    // Fills the whole grid with the winner's color, and the early return skips the
-                    // highlight add, since the grid was redrawn.
+                    // Fills the whole grid with the winner's color, or blanks it for a draw on a
+                    // full board, and the early return skips the highlight add, since the grid was
+                    // redrawn.
                     PixelMaster.ClearGrid(win);
                     State = ENDING;
                     return;

@@ -52,7 +52,8 @@ namespace BeautifulPixels
 
         public void UnloadGraphicsContent(bool unloadAllContent)
         {
-
+            if (unloadAllContent)
+                Sprites.Dispose();
         }
 
         public void Render(GameTime gametime)

@@ -93,6 +93,8 @@ namespace BeautifulPixels
         }
         public void UnloadGraphicsContent(bool unloadAllContent)
         {
+            if (unloadAllContent)
+                Sprites.Dispose();
             BackBuffer.Dispose();
             RenderTarget1.Dispose();
             RenderTarget2.Dispose();
@@ -194,7 +196,7 @@ namespace BeautifulPixels
 
             float totalWeights = weights[0];
 
-            for (int i = 0; i < SampleCount / 2; i++)
+            for (int i = 0; i < (SampleCount - 1) / 2; i++)
             {
                 float thisWeight = ComputeGaussian(i + 1);
 

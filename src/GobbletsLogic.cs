@@ -243,6 +243,9 @@ namespace BeautifulPixels
 			EGobblet WinningPlayer = CheckForWin();
 			if (WinningPlayer != EGobblet.None)
 			{
+				// The time-out counts from the win, so the result shows for TimeOutTime.
+				if (GameState != EGameState.GameOver)
+					RoundStartTime = (float)Time.TotalGameTime.TotalSeconds;
 				GameState = EGameState.GameOver;
 			}
 		}

@@ -116,8 +116,8 @@ namespace BeautifulPixels
                 // Select game
                 if (A)
                 {
-                    // The game is taken from the cursor at press time. Scrolling later in this
-                    // frame does not change the chosen game.
+                    // The game is taken from the cursor at press time, and the list does not
+                    // scroll again in this frame.
                     selectedGame = cursorPos;
                     state = MENUSTATE_FADEOUT;
                     nextState = MENUSTATE_VISUALIZERSELECT;
@@ -136,12 +136,12 @@ namespace BeautifulPixels
                     U = up; D = down; L = left; R = right;
                 }
 
-                // Menu scrolling
-                if (D && cursorPos < gameNames.Length - 1)
+                // Menu scrolling, only while this step still takes input
+                if (state == MENUSTATE_GAMESELECT && D && cursorPos < gameNames.Length - 1)
                 {
                     ++cursorPos;
                 }
-                else if (U && cursorPos > 0)
+                else if (state == MENUSTATE_GAMESELECT && U && cursorPos > 0)
                 {
                     --cursorPos;
                 }
@@ -198,12 +198,12 @@ namespace BeautifulPixels
                     U = up; D = down; L = left; R = right;
                 }
 
-                // Menu scrolling
-                if (D && cursorPos < visualizerNames.Length - 1)
+                // Menu scrolling, only while this step still takes input
+                if (state == MENUSTATE_VISUALIZERSELECT && D && cursorPos < visualizerNames.Length - 1)
                 {
                     ++cursorPos;
                 }
-                else if (U && cursorPos > 0)
+                else if (state == MENUSTATE_VISUALIZERSELECT && U && cursorPos > 0)
                 {
                     --cursorPos;
                 }

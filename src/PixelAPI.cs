@@ -342,8 +342,8 @@ namespace BeautifulPixels
 			
 			val = max;
 			
-			// Black has no hue or saturation, so both are set to zero.
-			if (max <= 0.0f)
+			// Black and greys have no hue or saturation, so both are set to zero.
+			if (delta <= 0.0f)
 			{
 				sat = 0.0f;
 				hue = 0.0f;

@@ -54,6 +54,7 @@ namespace BeautifulPixels
         int state;
         string defaultGame = "";
         string defaultVisualizer = "";
+        bool visualizerUnloaded;
         
 
         public PixelHarness()
@@ -83,6 +84,11 @@ namespace BeautifulPixels
         protected override void LoadGraphicsContent(bool loadAllContent)
         {
             menuMaster.LoadGraphicsContent(loadAllContent);
+            // LoadGame loads each visualizer itself; a device reset unloaded this one, so it
+            // reloads here.
+            if (visualizerUnloaded)
+                VisualizerMaster.LoadGraphicsContent(loadAllContent);
+            visualizerUnloaded = false;
         }
 
         protected override void UnloadGraphicsContent(bool unloadAllContent)
@@ -91,6 +97,7 @@ namespace BeautifulPixels
             // VisualizerMaster is set in Initialize by LoadGame and never null afterwards, since
             // LoadGame falls back to DebugVisualizer.
             VisualizerMaster.UnloadGraphicsContent(unloadAllContent);
+            visualizerUnloaded = true;
         }
 
         protected override void Update(GameTime gameTime)
@@ -193,6 +200,7 @@ namespace BeautifulPixels
                     }
                 }
             }
+            Reader.Close();
 
             
             //Init the arrays
@@ -262,6 +270,7 @@ namespace BeautifulPixels
                     }
                 }
             }
+            Reader.Close();
 
             //Allocate params arrays
             Reader = new XmlTextReader("Games.xml");
@@ -333,6 +342,7 @@ namespace BeautifulPixels
                     }
                 }
             }
+            Reader.Close();
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using System;
 using System.Collections;
+using System.Globalization;
 using Microsoft.Xna.Framework.Input;
 
 namespace BeautifulPixels
@@ -58,7 +59,7 @@ namespace BeautifulPixels
             staticPalette[(int)EBkgType.Empty] = Color.Black.ToVector3();
             staticPalette[(int)EBkgType.Wall] = Color.Gray.ToVector3();
             staticPalette[(int)EBkgType.Start] = Color.Purple.ToVector3();
-            staticPalette[(int)EBkgType.End] = Color.Purple.ToVector3();
+            staticPalette[(int)EBkgType.End] = Color.Magenta.ToVector3();
             staticPalette[(int)EBkgType.Water] = Color.Blue.ToVector3();
             staticPalette[(int)EBkgType.Ice] = Color.White.ToVector3();
             staticPalette[(int)EBkgType.Plodder] = Color.Lime.ToVector3();
@@ -202,9 +203,9 @@ namespace BeautifulPixels
             // given in Load also apply after each reset.
             player = (PlayerObject)playerClean.Clone();
             player.x = startx;
-            // FindStart gives the free cell above the topmost start pixel. Adding height places
-            // the player by its top-left corner, and those lines are pulled up by one level.
-            player.y = starty + player.height;
+            // FindStart gives the free cell above the start pixel. The player is placed by its
+            // top-left corner, so its bottom row sits on that cell, standing on the start pixel.
+            player.y = starty - player.height + 1;
 
             level.objects.Clear();
             level.objects.Add(player);
@@ -329,12 +330,11 @@ namespace BeautifulPixels
                 } while (recalc);
 
                 // Removing the object during the loop shifts later entries down one place, so the
-                // next object is skipped for this frame.
-                if (obj1.dead && obj1.removeWhenDead) level.objects.Remove(obj1);
-
-                // Only coins still in the list are counted. Those are the ones not yet collected,
-                // which drives the status bar.
-                if (obj1 is CoinObject) numberOfCoins++;
+                // index steps back to move the next object this frame too. Only coins still in the
+                // list are counted. Those are the ones not yet collected, which drives the status
+                // bar.
+                if (obj1.dead && obj1.removeWhenDead) level.objects.RemoveAt(i--);
+                else if (obj1 is CoinObject) numberOfCoins++;
             }
 
             if (level.IsStandingOnSomething(player))
@@ -414,15 +414,15 @@ namespace BeautifulPixels
                 }
                 else if (paramNames[i] == "PlayerMaxVelX")
                 {
-                    playerClean.velMaxX = (float)Convert.ToDouble(paramValues[i]);
+                    playerClean.velMaxX = (float)Convert.ToDouble(paramValues[i], CultureInfo.InvariantCulture);
                 }
                 else if (paramNames[i] == "PlayerMaxVelY")
                 {
-                    playerClean.velMaxY = (float)Convert.ToDouble(paramValues[i]);
+                    playerClean.velMaxY = (float)Convert.ToDouble(paramValues[i], CultureInfo.InvariantCulture);
                 }
                 else if (paramNames[i] == "TimeScalar")
                 {
-                    timeScalar = (float)Convert.ToDouble(paramValues[i]);
+                    timeScalar = (float)Convert.ToDouble(paramValues[i], CultureInfo.InvariantCulture);
                 }
                 else if (paramNames[i] == "Width")
                 {
@@ -503,9 +503,8 @@ namespace BeautifulPixels
             public void DrawStatusVertical(int num, int max, EBkgType numType, EBkgType maxType)
             {
                 // The bar is drawn over column 0, from the top down: `num` filled pixels, then the
-                // rest up to `max` in the second colour. A level with more coins than the screen
-                // is tall would write past the grid.
-                for (int i = 0; i < max; i++)
+                // rest up to `max` in the second colour, cut off at the bottom of the screen.
+                for (int i = 0; i < max && i < height; i++)
                 {
                     int color;
                     if (i < num) color = (int)numType;
@@ -836,8 +835,8 @@ namespace BeautifulPixels
             {
                 // An object counts as out only once it is entirely beyond the level. Partly
                 // overlapping an edge still counts as inside.
-                return (obj.x + obj.width < 0 
-                    || obj.y + obj.height < 0 
+                return (obj.x + obj.width <= 0 
+                    || obj.y + obj.height <= 0 
                     || obj.x >= width
                     || obj.y >= height);
             }

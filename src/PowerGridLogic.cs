@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
@@ -711,7 +712,7 @@ namespace BeautifulPixels
 
 		bool PlaceSuperNode()
 		{
-			if (PixelMaster.PixelGrid[CursorX + BorderSize, CursorY] != NodePaletteIndex ||
+			if (PixelMaster.PixelGrid[CursorX + BorderSize, CursorY] != NodePaletteIndex &&
 				PixelMaster.PixelGrid[CursorX + BorderSize, CursorY] != NodePaletteIndex + HighlightOffset)
 			{
 				PixelMaster.PixelGrid[CursorX + BorderSize, CursorY] = NodePaletteIndex;
@@ -1048,7 +1049,7 @@ namespace BeautifulPixels
 					PlayerCount = Convert.ToInt32(paramValues[i]);
 				if (paramNames[i] == "TimeLimit")
 				{
-					TimeLimit = (float)Convert.ToDouble(paramValues[i]);
+					TimeLimit = (float)Convert.ToDouble(paramValues[i], CultureInfo.InvariantCulture);
 					// A limit of zero or less turns the timer off.
 					TimeLimitOn = TimeLimit > 0;
 				}

@@ -24,12 +24,13 @@ internal class PuzzleGame : GameLogicAPI
 		private int ViewportWidth = 21;
 		private int ViewportHeight = 21;
 		
-		private int[,] backgroundGrid;
+		private int[,] backgroundGrid = new int[0, 0];
 		private PixelAPI PixelMaster;
 		private int levelCount = 0;
 		private int currentLevel = 0;
 		private string[] levelNames;
 		private Texture2D[] levelTextures;
+		private int[] levelPaletteOffsets;
 		
 		public void GetSizeRequirements(out int X, out int Y, out int PaletteSize)
 		{
@@ -48,21 +49,22 @@ internal class PuzzleGame : GameLogicAPI
 			Height = PixelMaster.PixelGrid.GetLength(1);
 			
 			levelTextures = new Texture2D[levelCount];
+			levelPaletteOffsets = new int[levelCount];
 			
 			currentLevel = 0;
 			
-			Color[] SharedPalette = new Color[1];
 			int globalPaletteCount = 0;
 			int paletteOffset = 0;
 			
 			for (int i = 0; i < levelCount; i++)
 			{
+				Color[] SharedPalette = new Color[1];
 				levelTextures[i] = content_.Load<Texture2D>(@"GameLogic\textures\" + levelNames[i]);
 				// This replaces backgroundGrid on every pass, so after the loop it holds the last
 				// level's grid, not the first.
 				PixelAPI.PalettizeBitmap(levelTextures[i], ref backgroundGrid, ref SharedPalette);
-				paletteOffset = globalPaletteCount;
-				for (int k = 0; k < Math.Min(PixelMaster.Palette.Length, SharedPalette.Length); k++)
+				paletteOffset = levelPaletteOffsets[i] = globalPaletteCount;
+				for (int k = 0; k < Math.Min(PixelMaster.Palette.Length - paletteOffset, SharedPalette.Length); k++)
 				{
 					PixelMaster.Palette[paletteOffset + k] = PixelAPI.ColorToVec3(SharedPalette[k]);
 					globalPaletteCount++;
@@ -70,8 +72,9 @@ internal class PuzzleGame : GameLogicAPI
 			}
 		
 		// Rebuilds the grid for level 0, because the loop above left the last level's grid in
-		// place.
-		LoadLevel(currentLevel);
+		// place. With no levels the grid stays empty.
+		if (levelCount > 0)
+			LoadLevel(currentLevel);
 		}
 		
 		
@@ -86,13 +89,18 @@ internal class PuzzleGame : GameLogicAPI
 			Color[] SharedPalette = new Color[1];
 			
 			PixelAPI.PalettizeBitmap(levelTextures[currentLevel], ref backgroundGrid, ref SharedPalette);
+			// The level's colours sit at its offset in the palette; index 0 stays transparent.
+			for (int x = 0; x < backgroundGrid.GetLength(0); x++)
+				for (int y = 0; y < backgroundGrid.GetLength(1); y++)
+					if (backgroundGrid[x, y] > 0)
+						backgroundGrid[x, y] += levelPaletteOffsets[currentLevel];
 		}
 		
 		//Load the next level, or end the game if this is the last level loaded
 		public void NextLevel()
 		{
 			// Past the last level, the game goes inactive instead of wrapping round.
-			if (currentLevel == levelCount - 1)
+			if (currentLevel >= levelCount - 1)
 				Active = false;
 			else
 				LoadLevel(currentLevel + 1);

@@ -24,6 +24,25 @@ namespace BeautifulPixels.Tests
         }
 
         [Fact]
+        public void AFullBoardWithNoFourEndsTheRoundBlank()
+        {
+            // The columns of the 42 drops, red first; no four in a row is ever made.
+            Drive game = new Drive(new ConnectFourLogic());
+            int column = 0;
+            foreach (char drop in "532315310141250566206042303423260411544566")
+            {
+                game.Presses(Drive.Times(drop - '0' > column ? "Right" : "Left", System.Math.Abs(drop - '0' - column)));
+                column = drop - '0';
+                game.Presses("Space");
+            }
+            Assert.All(Enumerable.Range(0, 7 * 6), cell => Assert.Equal(0, game[cell % 7, cell / 7]));
+
+            game.Frames("", 95);
+
+            Assert.False(game.Game.IsActive());
+        }
+
+        [Fact]
         public void AFullColumnTakesNoPieceAndADiagonalFourWins()
         {
             Drive full = new Drive(new ConnectFourLogic());

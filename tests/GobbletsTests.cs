@@ -42,19 +42,21 @@ namespace BeautifulPixels.Tests
             Assert.Equal("255,0,0,255", cells[1 + 1 * 6]);
             Assert.Equal("0,0,255,255", cells[2 + 2 * 6]);
 
+            // The board stays up for 1.5 s after the win, then the menu comes back.
             string line = Script.Pick(1, 0) + Moves(CoverMoves) + Moves(ColumnMoves) + Script.Hold("Space");
-            Assert.Empty(Script.Lines(Script.Run(line), "DrawString"));
-            Assert.NotEmpty(Script.Lines(Script.Run(line + Script.Hold("")), "DrawString"));
+            Assert.Empty(Script.Lines(Script.Run(line + Script.Hold("", 85)), "DrawString"));
+            Assert.NotEmpty(Script.Lines(Script.Run(line + Script.Hold("", 95)), "DrawString"));
         }
 
         [Fact]
-        public void AGameWonAcrossAMinuteEndsAfterItsTimeOut()
+        public void AGameWonJustBeforeAMinuteEndsItsTimeOutAfterIt()
         {
-            Drive game = new Drive(new GobbletsLogic(), 59.0);
-            game.Presses(CoverMoves).Presses(ColumnMoves);
+            // The win comes at about 59.4 s of game time.
+            Drive game = new Drive(new GobbletsLogic(), 57.5);
+            game.Presses(CoverMoves).Presses(ColumnMoves).Frames("Space").Frames("", 85);
             Assert.True(game.Game.IsActive());
 
-            game.Frames("Space").Frames("", 2);
+            game.Frames("", 10);
 
             Assert.False(game.Game.IsActive());
         }

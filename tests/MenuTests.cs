@@ -38,5 +38,19 @@ namespace BeautifulPixels.Tests
             Assert.Contains("DrawString \"Spill\" pos=220,260 color=255,255,255,255", frame);
             Assert.Contains("DrawString \"Blocks\" pos=220,272 color=128,128,128,255", frame);
         }
+
+        [Fact]
+        public void DownHeldWithTheChoiceOfAGameLeavesTheNextStepAtItsFirstEntry()
+        {
+            // Two games and one visualizer: the visualizer step shows it, then loads the pair.
+            string xml = "<Games><DefaultGame class=\"DebugLogic\"/><DefaultVisualizer class=\"DebugVisualizer\"/>"
+                + "<Game name=\"Connect Four\" class=\"ConnectFourLogic\"/><Game name=\"Gobblets\" class=\"GobbletsLogic\"/>"
+                + "<Visualizer name=\"Blocks\" class=\"FullScreenEffectVisualizer\"/></Games>";
+
+            string[] frame = Script.Run(Script.Hold("", Script.MenuOpens) + Script.Hold("A Down") + Script.Hold("", Script.StepFades), xml);
+
+            Assert.Empty(Script.Lines(frame, "DrawString"));
+            Assert.Equal(7 * 6, Script.Cells(frame).Length);
+        }
     }
 }

@@ -100,7 +100,7 @@ namespace BeautifulPixels.Tests
             float hue, sat, val;
 
             PixelAPI.RGBtoHSV(0.5f, 0.5f, 0.5f, out hue, out sat, out val);
-            Assert.Equal(new[] { 0f, 0.5f }, new[] { sat, val });
+            Assert.Equal(new[] { 0f, 0f, 0.5f }, new[] { hue, sat, val });
 
             PixelAPI.RGBtoHSV(0f, 0f, 0f, out hue, out sat, out val);
             Assert.Equal(new[] { 0f, 0f, 0f }, new[] { hue, sat, val });

@@ -16,7 +16,7 @@ namespace BeautifulPixels.Tests
         public void ThePlayerWalksTakesACoinJumpsTheLavaAndTheEndPadStartsLevel2()
         {
             // The status bar runs down column 0 of the 40x40 grid, a cell a coin of the level.
-            string coin = Script.Pick(3, 0) + Script.Hold("", 60) + Script.Hold(Walk, 30);
+            string coin = Script.Pick(3, 0) + Script.Hold("", 60) + Script.Hold(Walk, 50);
             string[] cells = Script.Cells(Script.Run(coin));
             Assert.True(IsCoin(cells[0]));
             Assert.Equal(Collected, cells[1 * 40]);
@@ -37,8 +37,8 @@ namespace BeautifulPixels.Tests
         const int Wall = 1, Water = 4, Coin = 7, CollectedCoin = 8, Player = 9;
 
         /// <summary>
-        /// Level1 then Level2; the 40x40 window is centred on the player, so on the first frame,
-        /// before anything moves, level cell (x, y) is grid cell (x + 7, y + 16).
+        /// Level1 then Level2; the 40x40 window is centred on the player, who starts on the hatch,
+        /// so on the first frame, before anything moves, level cell (x, y) is grid cell (x + 7, y + 19).
         /// </summary>
         static Drive Levels()
         {
@@ -51,12 +51,12 @@ namespace BeautifulPixels.Tests
         }
 
         /// <summary>
-        /// Whether the hatch stands over the player (grid column 20), as it does when a level
-        /// starts.
+        /// Whether the player (grid column 20, rows 20 and 21) stands on the hatch, as it does when
+        /// a level starts.
         /// </summary>
         static bool AtTheStart(Drive game)
         {
-            return Enumerable.Range(0, 20).Any(y => game[20, y] == 2);
+            return game[20, 22] == 2;
         }
 
         [Fact]
@@ -64,10 +64,10 @@ namespace BeautifulPixels.Tests
         {
             Drive game = Levels().Frames("");
 
-            Assert.Equal("########..~~.......SSS..................", Row(game, 19));
-            Assert.Equal("########.####.......@...................", Row(game, 20));
-            Assert.Equal("########..L....#........$.$.$...........", Row(game, 27));
-            Assert.Equal("###############################RRRIIIEEE", Row(game, 28));
+            Assert.Equal("########............@...................", Row(game, 21));
+            Assert.Equal("########..~~.......SSS..................", Row(game, 22));
+            Assert.Equal("########..L....#........$.$.$...........", Row(game, 30));
+            Assert.Equal("###############################RRRIIIEEE", Row(game, 31));
         }
 
         [Fact]
@@ -76,10 +76,14 @@ namespace BeautifulPixels.Tests
             Drive game = Levels().Frames("");
             Assert.Equal(3, Enumerable.Range(0, 40 * 40).Count(cell => cell % 40 > 0 && game[cell % 40, cell / 40] == Coin));
 
-            game.Frames(Walk, 30);
+            game.Frames(Walk, 50);
 
             Assert.Equal(new[] { Coin, CollectedCoin, CollectedCoin }, new[] { game[0, 0], game[0, 1], game[0, 2] });
             Assert.Equal(2, Enumerable.Range(0, 40 * 40).Count(cell => cell % 40 > 0 && game[cell % 40, cell / 40] == Coin));
+
+            // A screen two cells high shows the bar as far as it fits.
+            Drive low = new Drive(new PlatformerLogic(), 1.0, "Level", "Level1", "Height", "2").Frames("");
+            Assert.Equal(new[] { CollectedCoin, CollectedCoin }, new[] { low[0, 0], low[0, 1] });
         }
 
         [Fact]

@@ -100,6 +100,13 @@ namespace BeautifulPixels.Tests
                 new[] { game[2 + 3, 4], game[1 + 3, 4], game[0 + 3, 4], game[1 + 3, 3], game[2 + 3, 3], game[0 + 3, 0] });
             // The supernode is player 1's to place: the cursor is now that one cell.
             Assert.Single(BoardCells(game), cell => cell >= Cursor);
+
+            // Over a node it is refused and stays player 1's.
+            int cursor = System.Array.FindIndex(BoardCells(game), cell => cell >= Cursor);
+            Set(game, cursor % 9, cursor / 9, Node + Cursor);
+            game.Frames("").Frames("A");
+            Assert.Equal(Node + Cursor, game[cursor % 9 + 3, cursor / 9]);
+            Assert.Single(BoardCells(game), cell => cell >= Cursor);
         }
 
         [Fact]

@@ -10,7 +10,8 @@ namespace BeautifulPixels.Tests
         [Fact]
         public void TheArrowsScrollThePictureAndYShowsTheNextUntilTheLast()
         {
-            // The pictures' top rows are stripes two cells wide: sky, cloud, grass, wood, red.
+            // Picture1's top row is stripes two cells wide: sky, cloud, grass, wood, red. Picture2's
+            // runs the other way, so it meets the same colours in another order.
             string picture1 = Script.Pick(4, 0);
             Assert.Equal(Sky, Script.Cells(Script.Run(picture1 + Script.Hold("")))[0]);
 
@@ -24,6 +25,17 @@ namespace BeautifulPixels.Tests
             Assert.Equal(Wood, Script.Cells(Script.Run(picture2))[10 + 15 * 21]);
 
             Assert.NotEmpty(Script.Lines(Script.Run(picture2 + Script.Hold("Y")), "DrawString"));
+        }
+
+        [Fact]
+        public void WithNoLevelTheGridStaysBlankAndYEndsTheGame()
+        {
+            Drive game = new Drive(new PuzzleGame(), 0, "ViewPortSize", "9").Frames("Right");
+            Assert.All(Enumerable.Range(0, 81), cell => Assert.Equal(0, game[cell % 9, cell / 9]));
+
+            game.Frames("").Frames("Y");
+
+            Assert.False(game.Game.IsActive());
         }
 
         [Fact]

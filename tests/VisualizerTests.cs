@@ -43,8 +43,9 @@ namespace BeautifulPixels.Tests
         {
             string[] frame = OnePiece(2);
 
+            // The last frame is resolved into the back buffer copy and blurred from there.
             Assert.Equal(8, frame.Length);
-            Assert.Equal("Draw (render target) dest=0,0,800,600 color=255,255,255,255", frame[0]);
+            Assert.Equal("Draw (back buffer) dest=0,0,800,600 color=255,255,255,255", frame[0]);
             Assert.Equal("Draw (render target) dest=0,0,800,600 color=255,255,255,255", frame[1]);
             Assert.Equal("Clear 0,0,0,255", frame[2]);
             Assert.Equal(@"Draw Visualizer\Textures\GlowBevelBox dest=100,50,100,100 color=128,128,128,255 origin=16,16", frame[3]);

@@ -147,7 +147,7 @@ namespace Microsoft.Xna.Framework.Graphics
         }
     }
 
-    public class SpriteBatch
+    public class SpriteBatch : IDisposable
     {
         GraphicsDevice device;
 
@@ -160,6 +160,7 @@ namespace Microsoft.Xna.Framework.Graphics
         public void Begin(SpriteBlendMode blendMode) { }
         public void Begin(SpriteBlendMode blendMode, SpriteSortMode sortMode, SaveStateMode stateMode) { }
         public void End() { }
+        public void Dispose() { }
 
         public void Draw(Texture2D texture, Vector2 position, Color color)
         {
