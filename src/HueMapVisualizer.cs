@@ -67,6 +67,7 @@ namespace BeautifulPixels
 
         public void UnloadGraphicsContent(bool unloadAllContent)
         {
+            
             if (unloadAllContent)
                 Sprites.Dispose();
         }

@@ -116,8 +116,8 @@ namespace BeautifulPixels
                 // Select game
                 if (A)
                 {
-                    // The game is taken from the cursor at press time, and the list does not
-                    // scroll again in this frame.
+                    // The game is taken from the cursor at press time. Scrolling later in this
+                    // frame does not change the chosen game.
                     selectedGame = cursorPos;
                     state = MENUSTATE_FADEOUT;
                     nextState = MENUSTATE_VISUALIZERSELECT;
@@ -136,7 +136,7 @@ namespace BeautifulPixels
                     U = up; D = down; L = left; R = right;
                 }
 
-                // Menu scrolling, only while this step still takes input
+                // Menu scrolling
                 if (state == MENUSTATE_GAMESELECT && D && cursorPos < gameNames.Length - 1)
                 {
                     ++cursorPos;
@@ -198,7 +198,7 @@ namespace BeautifulPixels
                     U = up; D = down; L = left; R = right;
                 }
 
-                // Menu scrolling, only while this step still takes input
+                // Menu scrolling
                 if (state == MENUSTATE_VISUALIZERSELECT && D && cursorPos < visualizerNames.Length - 1)
                 {
                     ++cursorPos;
