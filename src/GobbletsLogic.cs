@@ -117,34 +117,34 @@ namespace BeautifulPixels
 			for (int i = 0; i < 32; ++i)
 				PixelMaster.Palette[i] = new Vector3(0f, 0f, 0f);
 
-			PixelMaster.Palette[0] = new Vector3(0f, 0f, 0f); //Empty
-			PixelMaster.Palette[1] = new Vector3(0.6f, 0.6f, 0.6f); //Invalid (Grey)
+			PixelMaster.Palette[(int)EGobbletPixel.Background] = new Vector3(0f, 0f, 0f); //Empty
+			PixelMaster.Palette[(int)EGobbletPixel.Invalid] = new Vector3(0.6f, 0.6f, 0.6f); //Invalid (Grey)
 
-			PixelMaster.Palette[4] = new Vector3(0.8f, 0.8f, 0f); //EmptyHL (Yellow)
+			PixelMaster.Palette[(int)EGobbletPixel.EmptyHL] = new Vector3(0.8f, 0.8f, 0f); //EmptyHL (Yellow)
 
-			PixelMaster.Palette[5] = new Vector3(1f, 0.0f, 0f); //Red4
-			PixelMaster.Palette[6] = new Vector3(0.75f, 0.0f, 0f); //Red3
-			PixelMaster.Palette[7] = new Vector3(0.5f, 0.0f, 0f); //Red2
-			PixelMaster.Palette[8] = new Vector3(0.25f, 0.0f, 0f); //Red1
+			PixelMaster.Palette[(int)EGobbletPixel.Player1_Size4] = new Vector3(1f, 0.0f, 0f); //Red4
+			PixelMaster.Palette[(int)EGobbletPixel.Player1_Size3] = new Vector3(0.75f, 0.0f, 0f); //Red3
+			PixelMaster.Palette[(int)EGobbletPixel.Player1_Size2] = new Vector3(0.5f, 0.0f, 0f); //Red2
+			PixelMaster.Palette[(int)EGobbletPixel.Player1_Size1] = new Vector3(0.25f, 0.0f, 0f); //Red1
 
-			PixelMaster.Palette[9] = new Vector3(1.0f, 0.6f, 0.5f); //Red4HL
-			PixelMaster.Palette[10] = new Vector3(0.75f, 0.6f, 0.5f); //Red3HL
-			PixelMaster.Palette[11] = new Vector3(0.5f, 0.6f, 0.5f); //Red2HL
-			PixelMaster.Palette[12] = new Vector3(0.25f, 0.6f, 0.5f); //Red1HL
+			PixelMaster.Palette[(int)EGobbletPixel.Player1_Size4HL] = new Vector3(1.0f, 0.6f, 0.5f); //Red4HL
+			PixelMaster.Palette[(int)EGobbletPixel.Player1_Size3HL] = new Vector3(0.75f, 0.6f, 0.5f); //Red3HL
+			PixelMaster.Palette[(int)EGobbletPixel.Player1_Size2HL] = new Vector3(0.5f, 0.6f, 0.5f); //Red2HL
+			PixelMaster.Palette[(int)EGobbletPixel.Player1_Size1HL] = new Vector3(0.25f, 0.6f, 0.5f); //Red1HL
 
-			PixelMaster.Palette[13] = new Vector3(0f, 0f, 1.0f); //Blue4
-			PixelMaster.Palette[14] = new Vector3(0f, 0f, 0.75f); //Blue3
-			PixelMaster.Palette[15] = new Vector3(0f, 0f, 0.5f); //Blue2
-			PixelMaster.Palette[16] = new Vector3(0f, 0f, 0.25f); //Blue1
+			PixelMaster.Palette[(int)EGobbletPixel.Player2_Size4] = new Vector3(0f, 0f, 1.0f); //Blue4
+			PixelMaster.Palette[(int)EGobbletPixel.Player2_Size3] = new Vector3(0f, 0f, 0.75f); //Blue3
+			PixelMaster.Palette[(int)EGobbletPixel.Player2_Size2] = new Vector3(0f, 0f, 0.5f); //Blue2
+			PixelMaster.Palette[(int)EGobbletPixel.Player2_Size1] = new Vector3(0f, 0f, 0.25f); //Blue1
 
-			PixelMaster.Palette[17] = new Vector3(0.5f, 0.6f, 1f); //Blue4HL
-			PixelMaster.Palette[18] = new Vector3(0.5f, 0.6f, 0.75f); //Blue3HL
-			PixelMaster.Palette[19] = new Vector3(0.5f, 0.6f, 0.5f); //Blue2HL
-			PixelMaster.Palette[20] = new Vector3(0.5f, 0.6f, 0.25f); //Blue1HL
+			PixelMaster.Palette[(int)EGobbletPixel.Player2_Size4HL] = new Vector3(0.5f, 0.6f, 1f); //Blue4HL
+			PixelMaster.Palette[(int)EGobbletPixel.Player2_Size3HL] = new Vector3(0.5f, 0.6f, 0.75f); //Blue3HL
+			PixelMaster.Palette[(int)EGobbletPixel.Player2_Size2HL] = new Vector3(0.5f, 0.6f, 0.5f); //Blue2HL
+			PixelMaster.Palette[(int)EGobbletPixel.Player2_Size1HL] = new Vector3(0.5f, 0.6f, 0.25f); //Blue1HL
 
-			PixelMaster.Palette[21] = new Vector3(0.4f, 0.4f, 0.4f); //Obscured (Grey)
+			PixelMaster.Palette[(int)EGobbletPixel.Covered] = new Vector3(0.4f, 0.4f, 0.4f); //Obscured (Grey)
 
-			PixelMaster.Palette[22] = new Vector3(0.0f, 1.0f, 0.0f); //Valid (Green)
+			PixelMaster.Palette[(int)EGobbletPixel.Valid] = new Vector3(0.0f, 1.0f, 0.0f); //Valid (Green)
 
 			PixelMaster.BackgroundColor = new Vector3(0.3f, 0.3f, 0.3f);
 

@@ -73,7 +73,7 @@ namespace BeautifulPixels
             PreviousState.Reset();
             PreviousState.CursorSpeed = 0.1f;
 
-            state = -1;
+            state = MENUSTATE_SETUP;
             nextState = MENUSTATE_GAMESELECT;
 
             selectedGame = 0;

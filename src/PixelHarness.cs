@@ -10,10 +10,6 @@ using System.Xml;
 
 namespace BeautifulPixels
 {
-    /// <summary>
-    /// Values mirror the plain ints in Update, which compares against 0 and 1 directly; changing a
-    /// number here breaks those checks.
-    /// </summary>
     internal enum State
     {
         RESET = -1,
@@ -120,18 +116,17 @@ namespace BeautifulPixels
                 if(!menuMaster.Update(gameTime, out gameSel, out visSel))
                 {
                     LoadGame(gameClasses[gameSel], gameParamNames[gameSel], gameParamValues[gameSel], visualizerClasses[visSel], visualizerParamNames[visSel], visualizerParamValues[visSel]);
-                    // Literal 1 is State.VIZSEL; the running game is watched until IsActive turns
-                    // false.
-                    state = 1;
+                    // The running game is watched until IsActive turns false.
+                    state = (int)State.VIZSEL;
                 }
             }
-            else if (state == 1 && !(GameMaster.IsActive()))
+            else if (state == (int)State.VIZSEL && !(GameMaster.IsActive()))
             {
                 // Going back to the menu reloads the defaults with null params, the same as at
                 // startup.
                 LoadGame(defaultGame, null, null, defaultVisualizer, null, null);
                 menuMaster.Reset();
-                state = 0;
+                state = (int)State.GAMESEL;
             }
 
             base.Update(gameTime);

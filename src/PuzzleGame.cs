@@ -116,8 +116,8 @@ internal class PuzzleGame : GameLogicAPI
 			PixelAPI.CheckButtons(0, out a, out b, out x, out y, ref padState);
 			
 			// Active is set again every frame, so it stays false only while Start is held on pad
-			// 0.
-			if(GamePad.GetState(0).Buttons.Start == ButtonState.Pressed)
+			// One.
+			if(GamePad.GetState(PlayerIndex.One).Buttons.Start == ButtonState.Pressed)
 			{
 				Active = false;
 			} else
