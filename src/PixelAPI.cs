@@ -290,15 +290,15 @@ namespace BeautifulPixels
 		public void Blit(int[,] sourceGrid, int destX, int destY)
 		{
 			int AvailableWidth = PixelGrid.GetLength(0) - 1;
-			int details_x = sourceGrid.GetLength(0) - 1;
+			int SourceWidth = sourceGrid.GetLength(0) - 1;
 			int AvailableHeight = PixelGrid.GetLength(1) - 1;
-			int details_y = sourceGrid.GetLength(1) - 1;
+			int SourceHeight = sourceGrid.GetLength(1) - 1;
 			int left = Math.Min(Math.Max(0, destX), AvailableWidth + 1);
-			int right = Math.Max(Math.Min(AvailableWidth, destX + details_x), -1);
+			int right = Math.Max(Math.Min(AvailableWidth, destX + SourceWidth), -1);
 			int top = Math.Min(Math.Max(0, destY), AvailableHeight + 1);
-			int bottom = Math.Max(Math.Min(AvailableHeight, destY + details_y), -1);
-			int pixelsToSkipX = Math.Min(Math.Max(0, -destX), details_x);
-			int pixelsToSkipY = Math.Min(Math.Max(0, -destY), details_y);
+			int bottom = Math.Max(Math.Min(AvailableHeight, destY + SourceHeight), -1);
+			int pixelsToSkipX = Math.Min(Math.Max(0, -destX), SourceWidth);
+			int pixelsToSkipY = Math.Min(Math.Max(0, -destY), SourceHeight);
 			
 			for (int y = 0; y <= bottom - top; y++)
 			{

@@ -217,7 +217,7 @@ namespace BeautifulPixels
             int[] numberOfVisualizerParams = new int[numberOfVisualizers];
             // Tracks whether the latest Game or Visualizer element owns the Params that follow; a
             // Param before any entry is ignored via the game > 0 and visualizer > 0 checks.
-            bool game_ = true;
+            bool inGame = true;
             while (Reader.Read())
             {
                 if (Reader.NodeType == XmlNodeType.Element)
@@ -233,7 +233,7 @@ namespace BeautifulPixels
                                 gameClasses[game] = Reader.Value;
                         }
                         Reader.MoveToElement();
-                        game_ = true;
+                        inGame = true;
                         game++;
                     }
                     else if (Reader.Name == "Visualizer")
@@ -247,18 +247,18 @@ namespace BeautifulPixels
                                 visualizerClasses[visualizer] = Reader.Value;
                         }
                         Reader.MoveToElement();
-                        game_ = false;
+                        inGame = false;
                         visualizer++;
                     }
                     else if (Reader.Name == "Param")
                     {
-                        if(game_ && game > 0)   //We are in game
+                        if(inGame && game > 0)   //We are in game
                         {
                             // game was already incremented on the owning element, so game-1 is its
                             // index; e.g. the third Game gives index 2.
                             numberOfGameParams[game-1]++;
                         }
-                        else if(!game_ && visualizer > 0) //We are in a visualizer
+                        else if(!inGame && visualizer > 0) //We are in a visualizer
                         {
                             numberOfVisualizerParams[visualizer - 1]++;
                         }
@@ -287,14 +287,14 @@ namespace BeautifulPixels
             game = 0;
             visualizer = 0;
             int currentParam = 0;
-            game_ = true;
+            inGame = true;
             while (Reader.Read())
             {
                 if (Reader.NodeType == XmlNodeType.Element)
                 {
                     if (Reader.Name == "Game")
                     {
-                        game_ = true;
+                        inGame = true;
                         game++;
                         // currentParam restarts per entry so each entry's params fill from index
                         // 0, matching the counts from pass two.
@@ -302,13 +302,13 @@ namespace BeautifulPixels
                     }
                     else if (Reader.Name == "Visualizer")
                     {
-                        game_ = false;
+                        inGame = false;
                         visualizer++;
                         currentParam = 0;
                     }
                     else if (Reader.Name == "Param")
                     {
-                        if (game_ && game > 0)   //We are in game
+                        if (inGame && game > 0)   //We are in game
                         {
                             //Load the attributes
                             while (Reader.MoveToNextAttribute())
@@ -321,7 +321,7 @@ namespace BeautifulPixels
                             Reader.MoveToElement();
                             currentParam++;
                         }
-                        else if (!game_ && visualizer > 0) //We are in a visualizer
+                        else if (!inGame && visualizer > 0) //We are in a visualizer
                         {
                             //Load the attributes
                             while (Reader.MoveToNextAttribute())

@@ -244,8 +244,8 @@ namespace BeautifulPixels
 
             UpdatePalette(totalTime);
 
-            bool A, B, X, Back;
-            PixelAPI.CheckButtons(0, out A, out B, out X, out Back, ref lastState);
+            bool A, B, X, Y;
+            PixelAPI.CheckButtons(0, out A, out B, out X, out Y, ref lastState);
 
             GamePadState state = GamePad.GetState(PlayerIndex.One);
 

@@ -297,14 +297,14 @@ namespace BeautifulPixels
 			// free cells remain than NodeCount asks for.
 			for (int i = 0; i < NodeCount;)
 			{
-				int CoreBottomBound = Width / 2 - CoreSpacingX;
-				int CoreTopBound = Width / 2 + CoreSpacingX;
-				int CoreLeftBound = Height / 2 - CoreSpacingY;
-				int CoreRightBound = Height / 2 + CoreSpacingY;
+				int CoreLeftBound = Width / 2 - CoreSpacingX;
+				int CoreRightBound = Width / 2 + CoreSpacingX;
+				int CoreTopBound = Height / 2 - CoreSpacingY;
+				int CoreBottomBound = Height / 2 + CoreSpacingY;
 
 				int Xpos = Rand.Next(Width);
 				int Ypos = Rand.Next(Height);
-				if (Xpos > CoreBottomBound && Xpos < CoreTopBound && Ypos > CoreLeftBound && Ypos < CoreRightBound)
+				if (Xpos > CoreLeftBound && Xpos < CoreRightBound && Ypos > CoreTopBound && Ypos < CoreBottomBound)
 				{
 					//In core area - do nothing.
 				}
@@ -321,14 +321,14 @@ namespace BeautifulPixels
 			// cells the nodes left empty.
 			for (int i = 0; i < SuperNodeCount;)
 			{
-				int CoreBottomBound = Width / 2 - CoreSpacingX;
-				int CoreTopBound = Width / 2 + CoreSpacingX;
-				int CoreLeftBound = Height / 2 - CoreSpacingY;
-				int CoreRightBound = Height / 2 + CoreSpacingY;
+				int CoreLeftBound = Width / 2 - CoreSpacingX;
+				int CoreRightBound = Width / 2 + CoreSpacingX;
+				int CoreTopBound = Height / 2 - CoreSpacingY;
+				int CoreBottomBound = Height / 2 + CoreSpacingY;
 
 				int Xpos = Rand.Next(Width);
 				int Ypos = Rand.Next(Height);
-				if (Xpos > CoreBottomBound && Xpos < CoreTopBound && Ypos > CoreLeftBound && Ypos < CoreRightBound)
+				if (Xpos > CoreLeftBound && Xpos < CoreRightBound && Ypos > CoreTopBound && Ypos < CoreBottomBound)
 				{
 					//In core area - do nothing.
 				}
@@ -399,26 +399,26 @@ namespace BeautifulPixels
 				HideCursor();
 
 				//Check button input.
-				bool LeftStick = false;
-				bool RightStick = false;
-				bool LeftTrigger = false;
-				bool RightTrigger = false;
+				bool A = false;
+				bool B = false;
+				bool X = false;
+				bool Y = false;
 				CheckCursor(Turn, ref CursorX, ref CursorY);
 				int PlayerToCheck = Turn;
 				if (HotSwap)
 					PlayerToCheck = 0;
-				PixelAPI.CheckButtons(PlayerToCheck, out LeftStick, out RightStick, out LeftTrigger, out RightTrigger, ref PreviousState);
+				PixelAPI.CheckButtons(PlayerToCheck, out A, out B, out X, out Y, ref PreviousState);
 
 				//Rotate cursor if player is using a rotate button.
-				if (LeftTrigger || RightStick)
+				if (X || B)
 				{
-					RotatePiece(LeftTrigger);
+					RotatePiece(X);
 				}
 				// This also runs after the cursor moves, not just after a rotation.
 				MakeCursorPosValid(); //Make sure new rotation doesn't put it off the damn grid.
 
 				//Attempt to place the piece we're holding.
-				if (LeftStick)
+				if (A)
 				{
 					//Determine how to place the piece.
 					bool SuccessfulPlay = false;
@@ -461,7 +461,7 @@ namespace BeautifulPixels
 				}
 
 				//Player passed or ran out of time; drop their supernodes.
-				else if (RightTrigger || TimedOut)
+				else if (Y || TimedOut)
 				{
 					SetPlayerPassed(Turn, true);
 					ActiveSuperNodes[Turn - 1] = 0;
@@ -490,11 +490,11 @@ namespace BeautifulPixels
 			else if (State == 1)
 			{
 				//Check for exit.
-				bool LeftStick = false;
-				bool RightStick = false;
-				bool LeftTrigger = false;
-				bool RightTrigger = false;
-				PixelAPI.CheckButtons(0, out LeftStick, out RightStick, out LeftTrigger, out RightTrigger, ref PreviousState);
+				bool A = false;
+				bool B = false;
+				bool X = false;
+				bool Y = false;
+				PixelAPI.CheckButtons(0, out A, out B, out X, out Y, ref PreviousState);
 
 				//Pulsate winner since we're displaying results.
 				PixelMaster.Palette[Winner + PowerOffset] = StaticPalette[Winner + PowerOffset] * ((float)Math.Sin(CurrentTime * Math.PI * 2) * 0.6f + 1f);
@@ -502,7 +502,7 @@ namespace BeautifulPixels
 				if (CurrentTime > TimeOutTime)
 				{
 					//Press any button when it times out to go back.
-					if (LeftStick || RightStick || LeftTrigger || RightTrigger)
+					if (A || B || X || Y)
 						Active = false;
 				}
 			}

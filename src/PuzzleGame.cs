@@ -226,17 +226,17 @@ internal class PuzzleGame : GameLogicAPI
 			
 			//Load the parameters into our internal variables
 			int j = 0;
-			for (int i2 = 0; i2 < paramNames.Length; i2++)
+			for (i = 0; i < paramNames.Length; i++)
 			{
-				if(paramNames[i2] == "Level")
+				if(paramNames[i] == "Level")
 				{
-					levelNames[j] = paramValues[i2];
+					levelNames[j] = paramValues[i];
 					j++;
-				} else if(paramNames[i2] == "ViewPortSize")
+				} else if(paramNames[i] == "ViewPortSize")
 				{
 					// Convert.ToInt32 throws on text that is not a number. One value sets both
 					// sides.
-					ViewportWidth = ViewportHeight = Convert.ToInt32(paramValues[i2]);
+					ViewportWidth = ViewportHeight = Convert.ToInt32(paramValues[i]);
 				}
 			}
 			// Sizes below 2 fall back to the default of 21.
