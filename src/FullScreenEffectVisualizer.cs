@@ -25,8 +25,8 @@ namespace BeautifulPixels
             content = content_;
 
             Pixels = Pixels_;
-            ViewportSize.X = (float)graphics.GraphicsDevice.Viewport.Width;
-            ViewportSize.Y = (float)graphics.GraphicsDevice.Viewport.Height;
+            ViewportSize.X = graphics.GraphicsDevice.Viewport.Width;
+            ViewportSize.Y = graphics.GraphicsDevice.Viewport.Height;
 
             gridwidth = Pixels.PixelGrid.GetLength(0);
             gridheight = Pixels.PixelGrid.GetLength(1);
@@ -34,8 +34,8 @@ namespace BeautifulPixels
             // Block pitch is the largest whole number of screen pixels that fits the grid on both
             // axes. For example, 800x600 with a 40x30 grid gives floor(20) and floor(20), so the
             // pitch is 20.
-            float pixelsize_pixel_x = (float)Math.Floor(ViewportSize.X / (float)gridwidth);
-            float pixelsize_pixel_y = (float)Math.Floor(ViewportSize.Y / (float)gridheight);
+            float pixelsize_pixel_x = (float)Math.Floor(ViewportSize.X / gridwidth);
+            float pixelsize_pixel_y = (float)Math.Floor(ViewportSize.Y / gridheight);
             float pixelsize_pixel = Math.Min((int)pixelsize_pixel_x, (int)pixelsize_pixel_y);
 
             // A fifth of the pitch becomes the gap between blocks. A pitch of 20 gives a gap of 4
@@ -70,8 +70,8 @@ namespace BeautifulPixels
 
             // This runs on every load, not only when all content is reloaded, so it relies on
             // SpriteTexture already being loaded.
-            SpriteCenter.X = (float)SpriteTexture.Width / 2.0f;
-            SpriteCenter.Y = (float)SpriteTexture.Height / 2.0f;
+            SpriteCenter.X = SpriteTexture.Width / 2.0f;
+            SpriteCenter.Y = SpriteTexture.Height / 2.0f;
 
             // Get our surface format
             PresentationParameters pp = graphics.GraphicsDevice.PresentationParameters;

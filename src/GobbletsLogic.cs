@@ -195,8 +195,6 @@ namespace BeautifulPixels
 				{
 					for (int k = 0; k < 4; ++k)
 					{
-						// The first write is overwritten right away, so every slot ends as None.
-						Board[i, j, k] = EGobblet.Player1;
 						Board[i, j, k] = EGobblet.None;
 					}
 				}

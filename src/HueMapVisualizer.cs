@@ -111,7 +111,7 @@ namespace BeautifulPixels
             float hue, sat, val;
 
             // Colour channels are bytes, so they are scaled to 0..1 before conversion.
-            PixelAPI.RGBtoHSV((float)color.R / 255f, (float)color.G / 255f, (float)color.B / 255f, out hue, out sat, out val);
+            PixelAPI.RGBtoHSV(color.R / 255f, color.G / 255f, color.B / 255f, out hue, out sat, out val);
             int spriteY = 0;
             // Nearly grey colours have no meaningful hue. They use the row after the six hue rows,
             // so the texture needs at least seven 32-pixel rows.

@@ -40,8 +40,8 @@ namespace BeautifulPixels
             // frame.
             lineSize = font.MeasureString(longestString);
             // The menu texture is a 3x3 nine-slice. One cell is used as the text inset.
-            lineOffset.X = (float)menuTexture.Width / 3.0f;
-            lineOffset.Y = (float)menuTexture.Height / 3.0f;
+            lineOffset.X = menuTexture.Width / 3.0f;
+            lineOffset.Y = menuTexture.Height / 3.0f;
 
             // The Y inset is used for both width margins, so the panels match only for square
             // cells.
@@ -49,7 +49,7 @@ namespace BeautifulPixels
             float topMenuHeight = 2 * lineSize.Y + lineOffset.Y * 2;
             GetCenteredRect(topMenuWidth, topMenuHeight, ref topMenuRect);
 
-            float bottomMenuHeight = (float)maxNumGames * lineSize.Y + lineOffset.Y * 2;
+            float bottomMenuHeight = maxNumGames * lineSize.Y + lineOffset.Y * 2;
             GetCenteredRect(topMenuWidth, bottomMenuHeight, ref bottomMenuRect);
 
             // The two centred panels are pushed apart by half of each other's height, so together
@@ -107,11 +107,7 @@ namespace BeautifulPixels
 
                 // Check button inputs
                 bool A, B, X, Y;
-                {
-                    bool buttonA = false, buttonB = false, buttonX = false, buttonY = false;
-                    PixelAPI.CheckButtons(0, out buttonA, out buttonB, out buttonX, out buttonY, ref PreviousState);
-                    A = buttonA; B = buttonB; X = buttonX; Y = buttonY;
-                }
+                PixelAPI.CheckButtons(0, out A, out B, out X, out Y, ref PreviousState);
 
                 // Select game
                 if (A)
@@ -128,13 +124,9 @@ namespace BeautifulPixels
 
                 // Check direction inputs
                 bool U, D, L, R;
-                {
-                    bool up = false, down = false, left = false, right = false;
-                    // The out order here is left, right, up, down, which differs from the local
-                    // declaration order.
-                    PixelAPI.CheckDirections(0, out left, out right, out up, out down, ref PreviousState);
-                    U = up; D = down; L = left; R = right;
-                }
+                // The out order here is left, right, up, down, which differs from the local
+                // declaration order.
+                PixelAPI.CheckDirections(0, out L, out R, out U, out D, ref PreviousState);
 
                 // Menu scrolling
                 if (state == MENUSTATE_GAMESELECT && D && cursorPos < gameNames.Length - 1)
@@ -162,11 +154,7 @@ namespace BeautifulPixels
 
                 // Check button inputs
                 bool A, B, X, Y;
-                {
-                    bool buttonA = false, buttonB = false, buttonX = false, buttonY = false;
-                    PixelAPI.CheckButtons(0, out buttonA, out buttonB, out buttonX, out buttonY, ref PreviousState);
-                    A = buttonA; B = buttonB; X = buttonX; Y = buttonY;
-                }
+                PixelAPI.CheckButtons(0, out A, out B, out X, out Y, ref PreviousState);
 
                 // Select visualizer
                 if (A)
@@ -192,11 +180,7 @@ namespace BeautifulPixels
 
                 // Check direction inputs
                 bool U, D, L, R;
-                {
-                    bool up = false, down = false, left = false, right = false;
-                    PixelAPI.CheckDirections(0, out left, out right, out up, out down, ref PreviousState);
-                    U = up; D = down; L = left; R = right;
-                }
+                PixelAPI.CheckDirections(0, out L, out R, out U, out D, ref PreviousState);
 
                 // Menu scrolling
                 if (state == MENUSTATE_VISUALIZERSELECT && D && cursorPos < visualizerNames.Length - 1)
@@ -239,10 +223,10 @@ namespace BeautifulPixels
                     // each frame.
                     state = MENUSTATE_FADEIN_FINAL;
                 }
-                else if (fadedAmount > ((float)fadeDuration * 2.0f))
+                else if (fadedAmount > (fadeDuration * 2.0f))
                 {
                     state = nextState;
-                    fadedAmount = ((float)fadeDuration * 2.0f);
+                    fadedAmount = (fadeDuration * 2.0f);
                 }
 
                 float fadedBalance = Math.Abs(1.0f - (fadedAmount / fadeDuration));
@@ -254,10 +238,10 @@ namespace BeautifulPixels
             {
                 float fadedAmount = time - fadeStartTime;
 
-                if (fadedAmount > ((float)fadeDuration * 2.0f))
+                if (fadedAmount > (fadeDuration * 2.0f))
                 {
                     state = nextState;
-                    fadedAmount = ((float)fadeDuration * 2.0f);
+                    fadedAmount = (fadeDuration * 2.0f);
                 }
 
                 // The fade-in only reaches half brightness at 2 x fadeDuration, then jumps to full
@@ -276,7 +260,7 @@ namespace BeautifulPixels
                 if (fadedAmount > fadeDuration)
                 {
                     state = nextState;
-                    fadedAmount = (float)fadeDuration;
+                    fadedAmount = fadeDuration;
                 }
 
                 float fadedBalance = 1.0f - (fadedAmount / fadeDuration);

@@ -42,8 +42,7 @@ namespace BeautifulPixels
 			{
 				if(Player == i || Player == 0)
 				{
-					GamePadState State = new GamePadState();
-					State = GamePad.GetState((PlayerIndex)(i - 1));
+					GamePadState State = GamePad.GetState((PlayerIndex)(i - 1));
 					if(State.IsConnected)
 					{
 						a = a || GamePad.GetState((PlayerIndex)(i - 1)).Buttons.A == ButtonState.Pressed;
@@ -83,8 +82,7 @@ namespace BeautifulPixels
 			{
 				if(Player == i || Player == 0)
 				{
-					GamePadState State = new GamePadState();
-					State = GamePad.GetState((PlayerIndex)(i - 1));
+					GamePadState State = GamePad.GetState((PlayerIndex)(i - 1));
 					if(State.IsConnected)
 					{
 					

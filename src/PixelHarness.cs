@@ -361,14 +361,12 @@ namespace BeautifulPixels
                     // the game.
                     if(GameModule.FullName.EndsWith("." + gameClassName))
                     {
-                        object GameInstance = Activator.CreateInstance(GameModule);
-                        GameMaster = (GameLogicAPI)GameInstance;
+                        GameMaster = (GameLogicAPI)Activator.CreateInstance(GameModule);
                         GameMaster.Load(gameParamNames, gameParamValues);
                     }
                     else if (GameModule.FullName.EndsWith("." + visualizerClassName))
                     {
-                        object VisualizerInstance = Activator.CreateInstance(GameModule);
-                        VisualizerMaster = (VisualizerAPI)VisualizerInstance;
+                        VisualizerMaster = (VisualizerAPI)Activator.CreateInstance(GameModule);
                         VisualizerMaster.Load(visualizerParamNames, visualizerParamValues);
 
                     }

@@ -742,7 +742,7 @@ namespace BeautifulPixels
             {
                 for (int i = 0; i < objects.Count; i++)
                 {
-                    GameObject obj = (GameObject)objects[i]; ;
+                    GameObject obj = (GameObject)objects[i];
                     if (obj.solid && obj.ContainsPoint(x, y)) return obj;
                 }
                 return null;

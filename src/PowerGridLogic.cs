@@ -898,7 +898,7 @@ namespace BeautifulPixels
 				float curTime = 1f - CurrentTime / TimeLimit;
 				for (int i = 0; i < Height; i++)
 				{
-					float curY = (float)(Height - i) / (float)(Height);
+					float curY = (float)(Height - i) / Height;
 					if (curY > curTime)
 					{
 						PixelMaster.PixelGrid[BorderSize - 1, i] = BorderIndex;
