@@ -23,14 +23,5 @@ namespace BeautifulPixels
         bool Load(string[] paramNames, string[] paramValues);
     }
 
-    interface VisualizerAPI
-    {
-        void Initialize(GraphicsDeviceManager graphics, ContentManager content, PixelAPI Pixels);
-        void LoadGraphicsContent(bool loadAllContent);
-        void UnloadGraphicsContent(bool unloadAllContent);
-        void Render(GameTime Time);
-        bool Load(string[] paramNames, string[] paramValues);
-    }
-
 
 }
