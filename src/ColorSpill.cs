@@ -138,8 +138,6 @@ namespace BeautifulPixels
 
         private void RenderSprites(GameTime gametime)
         {
-            double frameTime = gametime.TotalGameTime.TotalSeconds;
-
             graphics.GraphicsDevice.Clear(Color.Black);            
 
             Sprites.Begin();

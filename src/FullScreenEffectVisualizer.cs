@@ -108,8 +108,6 @@ namespace BeautifulPixels
         // Render all sprites to coordinates on the screen
         private void RenderSprites(GameTime gametime)
         {
-            float time = (float)gametime.TotalGameTime.TotalSeconds;
-
             // Clear the screen
             graphics.GraphicsDevice.Clear(new Color(Pixels.BackgroundColor));
 

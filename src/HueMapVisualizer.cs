@@ -74,8 +74,6 @@ namespace BeautifulPixels
 
         public void Render(GameTime gametime)
         {
-            double frameTime = gametime.TotalGameTime.TotalSeconds;
-
             // The hue map uses the palette background here, not black, since nothing is blended.
             graphics.GraphicsDevice.Clear(new Color(Pixels.BackgroundColor));            
 
