@@ -223,10 +223,10 @@ namespace BeautifulPixels
                     // each frame.
                     state = MENUSTATE_FADEIN_FINAL;
                 }
-                else if (fadedAmount > (fadeDuration * 2.0f))
+                else if (fadedAmount > fadeDuration * 2.0f)
                 {
                     state = nextState;
-                    fadedAmount = (fadeDuration * 2.0f);
+                    fadedAmount = fadeDuration * 2.0f;
                 }
 
                 float fadedBalance = Math.Abs(1.0f - (fadedAmount / fadeDuration));
@@ -238,10 +238,10 @@ namespace BeautifulPixels
             {
                 float fadedAmount = time - fadeStartTime;
 
-                if (fadedAmount > (fadeDuration * 2.0f))
+                if (fadedAmount > fadeDuration * 2.0f)
                 {
                     state = nextState;
-                    fadedAmount = (fadeDuration * 2.0f);
+                    fadedAmount = fadeDuration * 2.0f;
                 }
 
                 // The fade-in only reaches half brightness at 2 x fadeDuration, then jumps to full
